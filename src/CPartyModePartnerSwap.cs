@@ -34,6 +34,18 @@ public class CSwapPair
     /// </summary>
     public int PairScore => this.Scores[ 0] + this.Scores[ 1] + this.Bonus;
     }
+
+/// <summary>
+/// Which songs a round may get; the Config screen casts its slide index to this, so the order is
+/// the slide's.
+/// </summary>
+public enum EDuetSongs
+{
+    Mixed,
+    DuetsOnly,
+    NoDuets
+}
+
 public sealed class CPartyModePartnerSwap : CPartyMode
 {
     private enum EStage
