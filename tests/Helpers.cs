@@ -17,7 +17,9 @@ internal static class Helpers
         string file = Path.GetTempFileName();
         File.WriteAllLines(file, File.ReadLines(Path.Combine(AppContext.BaseDirectory, "library.txt"))
             .Select(line => settings.FirstOrDefault(setting => setting.Split(' ')[0] == line.Split(' ')[0]) ?? line));
-        return new CHost(file);
+        var host = new CHost(file);
+        File.Delete(file);
+        return host;
     }
 
     /// <summary>Types the commands and returns the last screen printed.</summary>
