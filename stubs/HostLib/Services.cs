@@ -114,8 +114,13 @@ namespace VocaluxeLib
         public void SetCategory(int categoryIndex) => _Category = categoryIndex;
 
         /// <summary>The sorted songs, only those of the set category when tabs are on.</summary>
-        public List<CSong> GetVisibleSongs() => _Tabs == EOffOn.TR_CONFIG_OFF || _Category < 0 ? _Sorted
-            : _Sorted.Where(song => _GetCategory(song, _Sorting) == GetCategoryNames(_Sorting)[_Category]).ToList();
+        public List<CSong> GetVisibleSongs()
+        {
+            if (_Tabs == EOffOn.TR_CONFIG_OFF || _Category < 0)
+                return _Sorted;
+            string category = GetCategoryNames(_Sorting)[_Category];
+            return _Sorted.Where(song => _GetCategory(song, _Sorting) == category).ToList();
+        }
 
         private static string _GetCategory(CSong song, ESongSorting sorting) =>
             sorting == ESongSorting.TR_CONFIG_ARTIST ? song.Artist : sorting == ESongSorting.TR_CONFIG_GENRE ? song.Genre : "";
