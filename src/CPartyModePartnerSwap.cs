@@ -24,8 +24,8 @@ public class CSwapPlayer
 
 public class CSwapPair
 {
-    public CSwapPlayer[] Players = new CSwapPlayer[ 2 ];
-    public int[] Scores = new int[ 2 ];
+    public CSwapPlayer[] Players = new CSwapPlayer[CPartyModePartnerSwap.PlayersPerSong];
+    public int[] Scores = new int[CPartyModePartnerSwap.PlayersPerSong];
     public int Bonus;
     public bool Sung;
 
@@ -534,14 +534,14 @@ public sealed class CPartyModePartnerSwap : CPartyMode
         // Reset comes first so the two player slots read below belong to this round.
         CBase.Game.Reset();
         CBase.Game.ClearSongs();
-        CBase.Game.SetNumPlayer(2);
+        CBase.Game.SetNumPlayer(PlayersPerSong);
 
         var players = CBase.Game.GetPlayers();
         var pair = CurrentPair;
-        if (players == null || players.Length < 2 || pair == null)
+        if (players == null || players.Length < PlayersPerSong || pair == null)
             return false;
 
-        for (int player = 0; player < 2; player++)
+        for (int player = 0; player < PlayersPerSong; player++)
         {
             players[player].ProfileId = pair.Players[player].ProfileId;
             // Slot order matches pair.Players, and _UpdateScores relies on that; on duets the
@@ -624,15 +624,15 @@ public sealed class CPartyModePartnerSwap : CPartyMode
             return;
 
         // Sum round points
-        var roundSums = new double[2];
+        var roundSums = new double[PlayersPerSong];
         for (int round = 0; round < points.NumRounds; round++)
         {
-            var roundPlayers = points.GetPlayer(round, 2);
+            var roundPlayers = points.GetPlayer(round, PlayersPerSong);
             // If a slot is missing, nothing is booked: the pair stays unsung and current, and the
             // indexes do not move.
-            if (roundPlayers == null || roundPlayers.Length < 2)
+            if (roundPlayers == null || roundPlayers.Length < PlayersPerSong)
                 return;
-            for (int i = 0; i < 2; i++)
+            for (int i = 0; i < PlayersPerSong; i++)
                 roundSums[i] += roundPlayers[i].Points;
         }
 
@@ -640,12 +640,12 @@ public sealed class CPartyModePartnerSwap : CPartyMode
         GameData.PreviousRanking = GetRanking();
 
         // Set and calculate scores/wins/bonus of pair
-        for (int i = 0; i < 2; i++)
+        for (int i = 0; i < PlayersPerSong; i++)
             pair.Scores[i] = (int)Math.Round(roundSums[i] / (double)points.NumRounds);
 
         // Example: 6200 and 5800 differ by 400, which is within 500, so the bonus is 500 and
         // PairScore is 12500.
-        pair.Bonus = GameData.HarmonyBonus && Math.Abs(pair.Scores[0] - pair.Scores[1]) <= PartnerSwap.CPartyModePartnerSwap.HarmonyRange ? PartnerSwap.CPartyModePartnerSwap.HarmonyBonusPoints : 0;
+        pair.Bonus = GameData.HarmonyBonus && Math.Abs(pair.Scores[0] - pair.Scores[1]) <= HarmonyRange ? HarmonyBonusPoints : 0;
         pair.Sung = true;
         foreach (var player in pair.Players)
         {

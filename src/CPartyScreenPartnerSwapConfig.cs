@@ -100,8 +100,8 @@ namespace VocaluxeLib.PartyModes.PartnerSwap
             _SelectSlides[_SelectSlideDuetSongs].AddValue(CBase.Language.Translate("TR_SCREENCONFIG_DUETS_NONE", PartyModeId));
             _SelectSlides[_SelectSlideDuetSongs].Selection = (int)_PartyMode.GameData.DuetSongs;
             _SelectSlides[_SelectSlideNumJokers].Clear();
-            // The values are 0..3, so the selection index equals the joker count.
-            for (int i = 0; i <= 3; i++)
+            // The values are 0..MaxJokers, so the selection index equals the joker count.
+            for (int i = 0; i <= CPartyModePartnerSwap.MaxJokers; i++)
                 _SelectSlides[_SelectSlideNumJokers].AddValue(i.ToString());
             _SelectSlides[_SelectSlideNumJokers].SelectedValue = _PartyMode.GameData.NumJokers.ToString();
         }
