@@ -19,7 +19,7 @@ public class CSwapPlayer
     /// Songs never sung give 0 rather than dividing by zero. Math.Round rounds halves to even: 5
     /// points over 2 songs is 2.5, which becomes 2.
     /// </summary>
-    public int Average => NumSongs == 0 ? 0 : (int)Math.Round((double)TotalPoints / (double)NumSongs);
+    public int Average => NumSongs == 0 ? 0 : (int)Math.Round((double)TotalPoints / NumSongs);
     }
 
 public class CSwapPair
@@ -359,7 +359,7 @@ public sealed class CPartyModePartnerSwap : CPartyMode
 
     public override void SongSelected(int songId)
     {
-        this._PrepareRound(new int[1] { songId });
+        this._PrepareRound([songId]);
         // Moves SongSelection to Singing after the game has been loaded with the chosen song.
         this.Next();
     }
@@ -641,7 +641,7 @@ public sealed class CPartyModePartnerSwap : CPartyMode
 
         // Set and calculate scores/wins/bonus of pair
         for (int i = 0; i < PlayersPerSong; i++)
-            pair.Scores[i] = (int)Math.Round(roundSums[i] / (double)points.NumRounds);
+            pair.Scores[i] = (int)Math.Round(roundSums[i] / points.NumRounds);
 
         // Example: 6200 and 5800 differ by 400, which is within 500, so the bonus is 500 and
         // PairScore is 12500.

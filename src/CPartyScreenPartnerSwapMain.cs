@@ -282,7 +282,7 @@ namespace VocaluxeLib.PartyModes.PartnerSwap
             const float c1 = 1.70158f;
             // This is 1 + (c1 + 1)(t-1)^3 + c1(t-1)^2. It gives 0 at t = 0 and 1 at t = 1 and
             // rises a little above 1 in between.
-            return 1f + 2.70158f * (float)System.Math.Pow(t - 1f, 3) + c1 * (float)System.Math.Pow(t - 1f, 2);
+            return 1f + (c1 + 1f) * (float)System.Math.Pow(t - 1f, 3) + c1 * (float)System.Math.Pow(t - 1f, 2);
         }
 
         private string _GetName(CSwapPlayer player) => CBase.Profiles.GetPlayerName(player.ProfileId, 0);
