@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using VocaluxeLib.Menu;
 
 namespace VocaluxeLib.PartyModes.PartnerSwap
@@ -8,7 +7,7 @@ namespace VocaluxeLib.PartyModes.PartnerSwap
         /// <summary>
         /// Typed view of the base party mode, so GameData can be reached.
         /// </summary>
-        private CPartyModePartnerSwap _PartyMode;
+        private new CPartyModePartnerSwap _PartyMode;
 
         protected override int _ScreenVersion => 1;
 
@@ -30,8 +29,7 @@ namespace VocaluxeLib.PartyModes.PartnerSwap
             // The profile list is persistent: drop the profiles which no longer fit
             while (_PartyMode.GameData.ProfileIds.Count > _NumPlayer)
                 _PartyMode.GameData.ProfileIds.RemoveAt(_PartyMode.GameData.ProfileIds.Count - 1);
-            List<System.Guid>[] profileIds = { _PartyMode.GameData.ProfileIds };
-            SetPartyModeProfiles(profileIds);
+            SetPartyModeProfiles([_PartyMode.GameData.ProfileIds]);
         }
 
         public override void Back()
