@@ -113,7 +113,7 @@ namespace VocaluxeLib.PartyModes.PartnerSwap
 
         private void _UpdateSlides()
         {
-            // Map slide indices back to values, e.g. with MinPlayers 2, selection 1 means 3
+            // Map slide indices back to values, e.g. with MinPlayers 3, selection 1 means 4
             // players.
             _PartyMode.GameData.NumPlayer = _SelectSlides[_SelectSlideNumPlayers].Selection + _PartyMode.MinPlayers;
             _PartyMode.GameData.NumPasses = _SelectSlides[_SelectSlideNumPasses].Selection + 1;

@@ -198,11 +198,11 @@ namespace VocaluxeLib.PartyModes.PartnerSwap
             _AnimTimer.Start();
             _UpdateAnimations();
 
-            bool anySungs = _PartyMode.GameData.NumSongsSung > 0;
+            bool anySongSung = _PartyMode.GameData.NumSongsSung > 0;
             // Back is offered only before the first song; after that, leaving goes through Exit
             // and its confirmation.
-            _Buttons[_ButtonBack].Visible = !anySungs;
-            _Buttons[_ButtonExit].Visible = anySungs;
+            _Buttons[_ButtonBack].Visible = !anySongSung;
+            _Buttons[_ButtonExit].Visible = anySongSung;
             _Buttons[_ButtonNextRound].Visible = !_PartyMode.IsFinished;
 
             _ShowPopup(false);
