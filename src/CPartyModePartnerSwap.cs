@@ -126,7 +126,7 @@ public sealed class CPartyModePartnerSwap : CPartyMode
         /// <summary>
         /// An empty pass list counts as not finished; CurrentPair still returns null for it.
         /// </summary>
-        public bool IsFinished => !(GameData.Passes.Count == 0 || GameData.PassIndex < GameData.Passes.Count);
+        public bool IsFinished => GameData.Passes.Count > 0 && GameData.PassIndex >= GameData.Passes.Count;
         public CSwapPair CurrentPair => IsFinished || GameData.Passes.Count == 0 ?
         null : GameData.Passes[GameData.PassIndex][GameData.PairIndex];
 
